@@ -138,15 +138,14 @@ namespace MSTS_Swap
 
             if (Win64Bit() == true)
             {
-                // Opening with FullControl needs write access to HKLM, so without elevation this
-                // can throw rather than return null; null means only that the key is absent.
-                mstsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(("Software\\Wow6432Node\\Microsoft\\Microsoft Games\\Train Simulator\\1.0"), RegistryKeyPermissionCheck.ReadWriteSubTree,System.Security.AccessControl.RegistryRights.FullControl); // 64 bit
+                // Opened read-only, so no elevation is needed; null means the key is absent.
+                mstsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(("Software\\Wow6432Node\\Microsoft\\Microsoft Games\\Train Simulator\\1.0"), RegistryKeyPermissionCheck.ReadSubTree,System.Security.AccessControl.RegistryRights.ReadKey); // 64 bit
                 regKey = regKey64;
                 hKeyLM = hKeyLM64;
             }
             else
             {
-                mstsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(("Software\\Microsoft\\Microsoft Games\\Train Simulator\\1.0"), RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.FullControl); // 32 bit
+                mstsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(("Software\\Microsoft\\Microsoft Games\\Train Simulator\\1.0"), RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.ReadKey); // 32 bit
                 regKey = regKey32;
                 hKeyLM = hKeyLM32;
             }

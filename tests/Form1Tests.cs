@@ -59,6 +59,7 @@ namespace MSTS_Swap.Tests
             Registry.SetValue(Program.regKey64, "MSTS_Swap", "Skeleton");
             Program.checkOS();
             Assert.Equal(mstsPath, Program.mstsKey.GetValue("Path"));
+            Assert.Throws<UnauthorizedAccessException>(() => Program.mstsKey.SetValue("Path", "")); // read-only: no elevation needed
             Assert.True(Program.skeleton);
         } // end CheckOSFindsTheKeyAndSkeletonMode
 
