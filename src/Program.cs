@@ -139,13 +139,13 @@ namespace MSTS_Swap
             if (Win64Bit() == true)
             {
                 // Opened read-only, so no elevation is needed; null means the key is absent.
-                mstsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(("Software\\Wow6432Node\\Microsoft\\Microsoft Games\\Train Simulator\\1.0"), RegistryKeyPermissionCheck.ReadSubTree,System.Security.AccessControl.RegistryRights.ReadKey); // 64 bit
+                mstsKey = Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Microsoft\\Microsoft Games\\Train Simulator\\1.0", RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ReadKey); // 64 bit
                 regKey = regKey64;
                 hKeyLM = hKeyLM64;
             }
             else
             {
-                mstsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(("Software\\Microsoft\\Microsoft Games\\Train Simulator\\1.0"), RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.ReadKey); // 32 bit
+                mstsKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Microsoft Games\\Train Simulator\\1.0", RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ReadKey); // 32 bit
                 regKey = regKey32;
                 hKeyLM = hKeyLM32;
             }
@@ -156,7 +156,7 @@ namespace MSTS_Swap
             {
                 // Reads the value through the key's full name; an absent "MSTS_Swap" value gives
                 // the "" default, so skeleton stays false.
-                skelt = Microsoft.Win32.Registry.GetValue(mstsKey.Name, "MSTS_Swap", "").ToString();
+                skelt = Registry.GetValue(mstsKey.Name, "MSTS_Swap", "").ToString();
 
                 if (skelt == "Skeleton")
                 {
